@@ -138,14 +138,14 @@ namespace SelfUI.View
                             // Either active campaign adds one copy. The flags are cleared only
                             // after a successful print, so a failed print keeps the extra copy for
                             // the next try.
-                            if (MainViewModel.Instance.IsCinedateCampainActive || MainViewModel.Instance.IsCaribouCampainActive)
+                            if (MainViewModel.Instance.IsZennozaCampainActive || MainViewModel.Instance.IsCaribouCampainActive)
                                 printCount++;
 
                             var printRes = DnpHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, isPhotoRoll);
 
                             if (printRes.Success)
                             {
-                                MainViewModel.Instance.IsCinedateCampainActive = false;
+                                MainViewModel.Instance.IsZennozaCampainActive = false;
                                 MainViewModel.Instance.IsCaribouCampainActive = false;
                                 MainViewModel.Instance.BlurRadius = 10;
                                 MainViewModel.Instance.IsRemainTimeEnable = false;
@@ -209,14 +209,14 @@ namespace SelfUI.View
 
                             int printCount = MainViewModel.Instance.PrintCount;
 
-                            if (MainViewModel.Instance.IsCinedateCampainActive || MainViewModel.Instance.IsCaribouCampainActive)
+                            if (MainViewModel.Instance.IsZennozaCampainActive || MainViewModel.Instance.IsCaribouCampainActive)
                                 printCount++;
 
                             var printRes = Manager.KodakHandlers.KodakHandler.Print(MainViewModel.Instance.ShiftedPrintImagePath, printCount, isPhotoRoll);
 
                             if (printRes.Success)
                             {
-                                MainViewModel.Instance.IsCinedateCampainActive = false;
+                                MainViewModel.Instance.IsZennozaCampainActive = false;
                                 MainViewModel.Instance.IsCaribouCampainActive = false;
                                 MainViewModel.Instance.BlurRadius = 10;
                                 MainViewModel.Instance.IsRemainTimeEnable = false;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Manager.ScanHandlers;
 using SelfUI.Enums;
 using SelfUI.Handlers;
 using SelfUI.Utilities;

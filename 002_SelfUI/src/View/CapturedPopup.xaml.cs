@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Manager.DnpHandlers;
 using Manager.KodakHandlers;
-using Manager.ScanHandlers;
 using SelfUI.Enums;
 using SelfUI.Handlers;
 using SelfUI.Utilities;

@@ -1,4 +1,3 @@
-using Manager.ScanHandlers;
 using Manager.ValidatorHandlers;
 using System;
 using System.IO.Ports;

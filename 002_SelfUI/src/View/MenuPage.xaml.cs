@@ -91,7 +91,7 @@ namespace SelfUI.View
                 {
                     ViewModel.MainViewModel.Instance.BlurRadius = 10;
 
-                    Popup.AcceptMenuPopup acceptMenuPopup = new Popup.AcceptMenuPopup();
+                    AcceptMenuPopup acceptMenuPopup = new AcceptMenuPopup();
                     acceptMenuPopup.ShowDialog();
 
                     ViewModel.MainViewModel.Instance.BlurRadius = 0;

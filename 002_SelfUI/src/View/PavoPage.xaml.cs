@@ -110,7 +110,7 @@ namespace SelfUI.View
                         ViewModel.MainViewModel.Instance.BlurRadius = 10;
                         ViewModel.MainViewModel.Instance.IsRemainTimeEnable = false;
 
-                        Popup.AcceptPaymentPopup acceptPaymentPopup = new Popup.AcceptPaymentPopup(); 
+                        AcceptPaymentPopup acceptPaymentPopup = new AcceptPaymentPopup(); 
                         acceptPaymentPopup.ShowDialog();
 
                         ViewModel.MainViewModel.Instance.BlurRadius = 0;
@@ -129,7 +129,7 @@ namespace SelfUI.View
                         ViewModel.MainViewModel.Instance.BlurRadius = 10;
                         ViewModel.MainViewModel.Instance.IsRemainTimeEnable = false;
 
-                        Popup.AbortPaymentPopup abortPaymentPopup = new Popup.AbortPaymentPopup();
+                        AbortPaymentPopup abortPaymentPopup = new AbortPaymentPopup();
                         abortPaymentPopup.ShowDialog();
 
                         ViewModel.MainViewModel.Instance.BlurRadius = 0;
@@ -171,7 +171,7 @@ namespace SelfUI.View
                 ViewModel.MainViewModel.Instance.BlurRadius = 10;
                 ViewModel.MainViewModel.Instance.IsRemainTimeEnable = false;
 
-                Popup.ErrorPopup errorPopup = new Popup.ErrorPopup(message, 5);
+                ErrorPopup errorPopup = new ErrorPopup(message, 5);
                 errorPopup.ShowDialog();
 
                 LogHandler.Log(message, true);

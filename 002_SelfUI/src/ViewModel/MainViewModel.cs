@@ -140,7 +140,7 @@ namespace SelfUI.ViewModel
                             SelectTheme(Menu.Themes.First());
                             ShowTheme();
                             break;
-                        case MENU_TYPES.IXTENIX:
+                        case MENU_TYPES.BURGER_KING:
                             PalleteTitleVisiable = Visibility.Collapsed;
                             ThemeTitleVisiable = Visibility.Visible;
                             StickerTitleVisiable = Visibility.Visible;
@@ -156,7 +156,7 @@ namespace SelfUI.ViewModel
                             SelectTheme(Menu.Themes.First());
                             ShowTheme();
                             break;
-                        case MENU_TYPES.ELLEZA:
+                        case MENU_TYPES.FILMARK:
                             PalleteTitleVisiable = Visibility.Collapsed;
                             ThemeTitleVisiable = Visibility.Visible;
                             StickerTitleVisiable = Visibility.Visible;
@@ -164,7 +164,7 @@ namespace SelfUI.ViewModel
                             SelectTheme(Menu.Themes.First());
                             ShowTheme();
                             break;
-                        case MENU_TYPES.ELLEZA_SINGLE:
+                        case MENU_TYPES.FILMARK_SINGLE:
                             PalleteTitleVisiable = Visibility.Collapsed;
                             ThemeTitleVisiable = Visibility.Visible;
                             StickerTitleVisiable = Visibility.Visible;
@@ -2213,12 +2213,12 @@ namespace SelfUI.ViewModel
                 switch (Menu.Type)
                 {
                     case MENU_TYPES.PHOTOROLL:
-                    case MENU_TYPES.ELLEZA:
+                    case MENU_TYPES.FILMARK:
                     case MENU_TYPES.RETROFILM:
                     case MENU_TYPES.CARIBOU_STYLE:
-                    case MENU_TYPES.IXTENIX:
+                    case MENU_TYPES.BURGER_KING:
                     case MENU_TYPES.LEGO:
-                    case MENU_TYPES.ELLEZA_SINGLE:
+                    case MENU_TYPES.FILMARK_SINGLE:
                         OverlayVisible = Visibility.Visible;
                         break;
                     case MENU_TYPES.POLACARD:
@@ -2280,7 +2280,7 @@ namespace SelfUI.ViewModel
                 var selectedThemeModel = Menu.Themes.FirstOrDefault(f => f.Preview == selectedTheme.Preview && f.IsSelected);
                 if (selectedThemeModel != null)
                 {
-                    if (Menu.Type != MENU_TYPES.LEGO && Menu.Type != MENU_TYPES.IXTENIX && Menu.Type != MENU_TYPES.CARIBOU_STYLE && Menu.Type != MENU_TYPES.ELLEZA && Menu.Type != MENU_TYPES.ELLEZA_SINGLE)
+                    if (Menu.Type != MENU_TYPES.LEGO && Menu.Type != MENU_TYPES.BURGER_KING && Menu.Type != MENU_TYPES.CARIBOU_STYLE && Menu.Type != MENU_TYPES.FILMARK && Menu.Type != MENU_TYPES.FILMARK_SINGLE)
                         selectedThemeModel.IsSelected = false;
                 }
                 else
@@ -2330,10 +2330,10 @@ namespace SelfUI.ViewModel
                         (totalSelected >= 4 && Menu.Type == MENU_TYPES.FOURCUT) ||
                         (totalSelected >= 2 && Menu.Type == MENU_TYPES.POLACARD) ||
                         (totalSelected >= 3 && Menu.Type == MENU_TYPES.RETROFILM) ||
-                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.ELLEZA) ||
-                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.ELLEZA_SINGLE) ||
+                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.FILMARK) ||
+                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.FILMARK_SINGLE) ||
                         (totalSelected >= 3 && Menu.Type == MENU_TYPES.LEGO) ||
-                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.IXTENIX) ||
+                        (totalSelected >= 3 && Menu.Type == MENU_TYPES.BURGER_KING) ||
                         (totalSelected >= 2 && Menu.Type == MENU_TYPES.CARIBOU_STYLE))
                     {
                         return;
@@ -2952,10 +2952,10 @@ namespace SelfUI.ViewModel
                     { MENU_TYPES.POLACARD, 2 },
                     { MENU_TYPES.RETROFILM, 3 },
                     { MENU_TYPES.PASSPHOTO, 1 },
-                    { MENU_TYPES.ELLEZA, 3 },
-                    { MENU_TYPES.ELLEZA_SINGLE, 3 },
+                    { MENU_TYPES.FILMARK, 3 },
+                    { MENU_TYPES.FILMARK_SINGLE, 3 },
                     { MENU_TYPES.LEGO, 3 },
-                    { MENU_TYPES.IXTENIX, 3 },
+                    { MENU_TYPES.BURGER_KING, 3 },
                     { MENU_TYPES.CARIBOU_STYLE, 2 },
                 };
             }
@@ -3089,17 +3089,17 @@ namespace SelfUI.ViewModel
                     case MENU_TYPES.CARIBOU_STYLE:
                         result = ImageHandler.CaribouStyle(request);
                         break;
-                    case MENU_TYPES.IXTENIX:
-                        result = ImageHandler.IxteNix(request);
+                    case MENU_TYPES.BURGER_KING:
+                        result = ImageHandler.BurgerKing(request);
                         break;
                     case MENU_TYPES.LEGO:
                         result = ImageHandler.Lego(request);
                         break;
-                    case MENU_TYPES.ELLEZA:
-                        result = ImageHandler.Elleza(request);
+                    case MENU_TYPES.FILMARK:
+                        result = ImageHandler.Filmark(request);
                         break;
-                    case MENU_TYPES.ELLEZA_SINGLE:
-                        result = ImageHandler.Elleza(request);
+                    case MENU_TYPES.FILMARK_SINGLE:
+                        result = ImageHandler.Filmark(request);
                         break;
                     case MENU_TYPES.PASSPHOTO:
                         try
@@ -3242,17 +3242,17 @@ namespace SelfUI.ViewModel
                     case MENU_TYPES.LEGO:
                         result = ImageHandler.Lego(request);
                         break;
-                    case MENU_TYPES.IXTENIX:
-                        result = ImageHandler.IxteNix(request);
+                    case MENU_TYPES.BURGER_KING:
+                        result = ImageHandler.BurgerKing(request);
                         break;
                     case MENU_TYPES.CARIBOU_STYLE:
                         result = ImageHandler.CaribouStyle(request);
                         break;
-                    case MENU_TYPES.ELLEZA:
-                        result = ImageHandler.Elleza(request);
+                    case MENU_TYPES.FILMARK:
+                        result = ImageHandler.Filmark(request);
                         break;
-                    case MENU_TYPES.ELLEZA_SINGLE:
-                        result = ImageHandler.Elleza(request);
+                    case MENU_TYPES.FILMARK_SINGLE:
+                        result = ImageHandler.Filmark(request);
                         break;
                 }
 
