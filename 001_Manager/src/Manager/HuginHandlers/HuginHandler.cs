@@ -481,7 +481,7 @@ namespace Manager.HuginHandlers
                 string second = "544553543030303032363036FF8A722CDF820803#siraDFEE020101DFEE0E06";
 
                 second = second.Replace("#sira", _counter.ToString().PadLeft(6, '0'));
-                string TutarYaz = (decimal.Parse(price.ToString()) * 100).ToString().Replace(".", "").Replace(",", "").PadLeft(12, '0');
+                string TutarYaz = ((long)Math.Round((decimal)price * 100)).ToString().PadLeft(12, '0');
                 second += TutarYaz + "DFEE0D0102DFED0900DFEE3609FFFFFFFFFFFFFFFFFF";
 
                 decimal val = decimal.Parse(second.Length.ToString()) / 2;

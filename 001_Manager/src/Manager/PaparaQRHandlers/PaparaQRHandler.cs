@@ -12,6 +12,8 @@ namespace Manager.PaparaQRHandlers
     /// </summary>
     public static class PaparaQRHandler
     {
+        private static readonly string QRPaymentsUrl = System.Configuration.ConfigurationManager.AppSettings["PaparaQRUrl"] ?? "https://merchant-api.papara.com/qrpayments";
+
         public static async Task<PaparaQRResult> Payment(decimal amount, string referenceId, string orderDescription, int typeId)
         {
             var responseObj = new PaparaQRResult();
@@ -38,7 +40,7 @@ namespace Manager.PaparaQRHandlers
                     else
                         httpClient.DefaultRequestHeaders.Add("ApiKey", "<PAPARA_API_KEY>");
 
-                    HttpResponseMessage response = await httpClient.PostAsync("https://merchant-api.papara.com/qrpayments", httpContent);
+                    HttpResponseMessage response = await httpClient.PostAsync(QRPaymentsUrl, httpContent);
                     if (response.IsSuccessStatusCode)
                     {
                         Stream contentStream = await response.Content.ReadAsStreamAsync();

@@ -100,7 +100,7 @@ namespace Manager.PavoHandlers
 
     public static class PavoHandlers
     {
-        private static string baseUrl = "http://192.168.1.109:4567";
+        private static string baseUrl = System.Configuration.ConfigurationManager.AppSettings["PavoUrl"] ?? "http://192.168.1.109:4567";
 
         private static int Sequence { get; set; } = 1;
         private static string DeviceSerialNumber { get; set; }

@@ -12,6 +12,8 @@ namespace Manager.RaspberryHandlers
 
     public static class RaspberryHandler
     {
+        private static readonly string BoardUrl = System.Configuration.ConfigurationManager.AppSettings["RaspberryUrl"] ?? "http://192.168.1.4:3000";
+
         [LogHandlers.LogAspect]
         public static RaspberryResult Send(List<Tuple<int, int>> pins)
         {
@@ -22,7 +24,7 @@ namespace Manager.RaspberryHandlers
                     httpClient.Timeout = TimeSpan.FromSeconds(3);
 
                     foreach (var pin in pins)
-                        httpClient.GetAsync(new Uri(string.Format("http://192.168.1.4:3000/{0}/{1}", pin.Item1, pin.Item2))).GetAwaiter().GetResult();
+                        httpClient.GetAsync(new Uri(string.Format("{0}/{1}/{2}", BoardUrl, pin.Item1, pin.Item2))).GetAwaiter().GetResult();
                 }
 
                 return new RaspberryResult() { Success = true, Message = "" };
