@@ -22,7 +22,7 @@ namespace SelfUI.Handlers
 {
 	public static class DatabaseHandler
 	{
-		public static readonly string remoteConnectionString = "Data source=203.0.113.10;initial catalog=DB_SELFUI;persist security info=True;user id=YOUR_DB_USER;password=YOUR_DB_PASSWORD;trustservercertificate=True;MultipleActiveResultSets=True;Connection Timeout=3;";
+		public static readonly string remoteConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["Remote"]?.ConnectionString ?? "Data source=203.0.113.10;initial catalog=DB_SELFUI;persist security info=True;user id=YOUR_DB_USER;password=YOUR_DB_PASSWORD;trustservercertificate=True;MultipleActiveResultSets=True;Connection Timeout=3;";
 
         #region Json Methods
 
@@ -1086,7 +1086,7 @@ namespace SelfUI.Handlers
 			{
 				using (Ping ping = new Ping())
 				{
-					PingReply reply = ping.Send("203.0.113.10", 3000);
+					PingReply reply = ping.Send(System.Configuration.ConfigurationManager.AppSettings["PingHost"] ?? "203.0.113.10", 3000);
 					return reply.Status == IPStatus.Success;
 				}
 			}

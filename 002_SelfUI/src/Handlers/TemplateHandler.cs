@@ -17,6 +17,8 @@ namespace SelfUI.Handlers
     /// </summary>
     public static class TemplateHandler
     {
+        private static readonly string FtpBase = System.Configuration.ConfigurationManager.AppSettings["TemplateFtpUrl"] ?? "ftp://203.0.113.10/";
+
         /// <summary>
         /// Logo and menu images come first. Previews must run before prints and layers, because
         /// those two attach files to the themes that previews create. The palette, preview, print,
@@ -251,7 +253,7 @@ namespace SelfUI.Handlers
         [LogAspect]
         private static void InitializePallets(List<MenuModel> menuModels)
         {
-            var url = "ftp://203.0.113.10/colors.txt";
+            var url = FtpBase + "colors.txt";
             var username = "<FTP_USERNAME>";
             var password = "<FTP_PASSWORD>";
             var filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "colors.txt");
@@ -328,7 +330,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menu in menuModels)
             {
-                var url = "ftp://203.0.113.10/" + menu.Name + "/Previews/";
+                var url = FtpBase + menu.Name + "/Previews/";
                 var username = "<FTP_USERNAME>";
                 var password = "<FTP_PASSWORD>";
                 var folderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menu.Name, "Previews");
@@ -430,7 +432,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menu in menuModels)
             {
-                var url = "ftp://203.0.113.10/" + menu.Name + "/Prints/";
+                var url = FtpBase + menu.Name + "/Prints/";
                 var username = "<FTP_USERNAME>";
                 var password = "<FTP_PASSWORD>";
                 var folderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menu.Name, "Prints");
@@ -522,7 +524,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menu in menuModels)
             {
-                var url = "ftp://203.0.113.10/" + menu.Name + "/Layers/";
+                var url = FtpBase + menu.Name + "/Layers/";
                 var username = "<FTP_USERNAME>";
                 var password = "<FTP_PASSWORD>";
                 var folderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menu.Name, "Layers");
@@ -612,7 +614,7 @@ namespace SelfUI.Handlers
         {
             foreach (var menu in menuModels)
             {
-                var url = "ftp://203.0.113.10/" + menu.Name + "/stickers/";
+                var url = FtpBase + menu.Name + "/stickers/";
                 var username = "<FTP_USERNAME>";
                 var password = "<FTP_PASSWORD>";
                 var folderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources", "Images", menu.Name, "Stickers");
