@@ -2437,6 +2437,9 @@ namespace SelfUI.ViewModel
         {
             try
             {
+                // Only the Canon camera takes the booth's camera settings.
+                if (Device.Camera.Type == CAMERA_TYPES.CANON)
+                    Manager.CameraHandlers.CanonCameraHandler.Instance.Settings(Device.Camera.AEMode, Device.Camera.AvFNumber, Device.Camera.IsoMode, Device.Camera.WhiteBalanceMode, Device.Camera.ExposureCompMode, Device.Camera.ImageQualityMode, Device.Camera.PictureStyleMode);
             }
             catch (Exception exc)
             {
