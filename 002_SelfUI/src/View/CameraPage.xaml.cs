@@ -46,11 +46,11 @@ namespace SelfUI.View
             {
                 // Önizlemenin görünürlük özelliğini sıfırla
                 MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Visible;
-                _previewStoryboard?.Begin();
+                _previewStoryboard?.Begin(this);
 
                 // Flaş efektini de tetikle
                 Storyboard flashStoryboard = (Storyboard)this.FindResource("FlashEffectStoryboard");
-                flashStoryboard?.Begin();
+                flashStoryboard?.Begin(this);
             }));
         }
 
