@@ -29,9 +29,8 @@ namespace StandIns
             SQLitePCL.Batteries_V2.Init();
             listener = new TcpListener(IPAddress.Loopback, port);
             connectionString = new SqliteConnectionStringBuilder { DataSource = databasePath }.ToString();
-            bool fresh = !File.Exists(databasePath);
-            if (fresh)
-                Execute(BoothDatabase.Schema + BoothDatabase.Seed, new List<SqliteParameter>(), new MemoryStream(), false);
+            if (!File.Exists(databasePath))
+                ExecuteNonQuery(BoothDatabase.Schema + BoothDatabase.Seed);
         }
 
         public TdsServer Start()
