@@ -1,5 +1,5 @@
 // Starts one stand-in from the command line:
-// StandInServers <pavo|papara|light|hugin|passport|sql> [port] (sql also takes the database file)
+// StandInServers <pavo|papara|light|hugin|sql> [port] (sql also takes the database file)
 using System;
 using System.Threading;
 
@@ -18,10 +18,9 @@ namespace StandIns
                 case "papara": running = new PaparaQRApi(port(8443)).Start(); break;
                 case "light": running = new LightBoard(port(3000)).Start(); break;
                 case "hugin": running = new HuginTerminal().Connect("127.0.0.1", port(12346)); break;
-                case "passport": running = new PassportService(port(7000)).Start(); break;
                 case "sql": running = new TdsServer(port(1433), args.Length > 2 ? args[2] : "selfui.db").Start(); break;
                 default:
-                    Console.Error.WriteLine("usage: StandInServers <pavo|papara|light|hugin|passport|sql> [port] [database file]");
+                    Console.Error.WriteLine("usage: StandInServers <pavo|papara|light|hugin|sql> [port] [database file]");
                     return 2;
             }
             Console.WriteLine($"{name} stand-in running on 127.0.0.1; Ctrl+C stops it.");

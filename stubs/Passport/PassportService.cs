@@ -1,18 +1,25 @@
-// Stand-in for the local passport photo service (POST /velvalin_biometric): answers the capture
-// cut to the Param1 x Param2 aspect around its centre and scaled to Param1 x Param2, as a Base64
-// JPEG; a capture that does not decode answers Status false.
+// Stand-in for the local passport photo service, built as server.exe and started with no arguments
+// by the kiosk: POST 127.0.0.1:7000/velvalin_biometric answers the capture cut to the Param1 x
+// Param2 aspect around its centre and scaled to Param1 x Param2, as a Base64 JPEG; a capture that
+// does not decode answers Status false.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
+using System.Threading;
 
 namespace StandIns
 {
     public class PassportService : HttpStandIn
     {
         public PassportService(int port) : base(port) { }
+
+        public static void Main()
+        {
+            using (new PassportService(7000).Start()) Thread.Sleep(Timeout.Infinite);
+        }
 
         public string LastDecupeCode { get; private set; }
 
