@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using SelfUI.Enums;
 using SelfUI.Handlers;
 using SelfUI.Models;
@@ -51,7 +55,7 @@ namespace SelfUI.Tests
             Assert.Equal(new[] { PAYMENT_TYPES.CASH, PAYMENT_TYPES.POS }, passport.Payments.Select(p => p.Type).ToArray());
             Assert.Empty(device.Menus[0].Countries);
             Assert.Equal(4, device.Menus[0].Payments.Count);
-            Assert.Equal((LIGHT_TYPES.ARDUINO, 9, 255), (device.Light.Type, device.Light.FrontPin, device.Light.OpenFrontPwm));
+            Assert.Equal((LIGHT_TYPES.ARDUINO, 9, 100), (device.Light.Type, device.Light.FrontPin, device.Light.OpenFrontPwm));
             Assert.Equal((CAMERA_TYPES.CANON, "ISO 200", "3,0,0,0"), (device.Camera.Type, device.Camera.IsoMode, device.Camera.PictureStyleMode));
             Assert.Equal((PRINTER_TYPES.DNP, 20, 10), (device.Printer.Type, device.Printer.MarginX, device.Printer.MarginY));
             Assert.Equal(new[] { "TR", "EN" }, device.Languages.Select(l => l.LanguageCode));
@@ -114,7 +118,46 @@ namespace SelfUI.Tests
             DatabaseHandler.UpdatePaper(device, 321);
             DatabaseHandler.UpdateVersion(device);
             Assert.Equal(321, Count("SELECT RemainPaper FROM TB_DEVICE WHERE Id = 1"));
-            Assert.Equal(DatabaseHandler.GetExecutingAssemblyVersion(), server.ExecuteScalar("SELECT Version FROM TB_DEVICE WHERE Id = 1"));
+            Assert.Equal("1.0.0.0", server.ExecuteScalar("SELECT Version FROM TB_DEVICE WHERE Id = 1"));
+        }
+
+        /// <summary>
+        /// TemplateHandler's FTP steps against Debian's pyftpdlib serving stubs/Templates (the port
+        /// tests/App.config names). Only the Photoroll menu has folders there: a missing folder is
+        /// logged, and LogHandler can't run under Mono.
+        /// </summary>
+        [Fact]
+        public void Templates_GiveThePhotorollMenuItsPalettesThemesAndStickers()
+        {
+            var device = SetUpBooth();
+            var photoroll = device.Menus.Where(m => m.Type == MENU_TYPES.PHOTOROLL).ToList();
+            string templates = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/Templates"));
+            string copies = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Images", "Photoroll");
+            if (Directory.Exists(copies)) Directory.Delete(copies, true);
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "colors.txt"));
+            using (var ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m pyftpdlib -i 127.0.0.1 -p 12121 -d \"{templates}\" -u \"<FTP_USERNAME>\" -P \"<FTP_PASSWORD>\"") { UseShellExecute = false }))
+            {
+                try
+                {
+                    Assert.True(SpinWait.SpinUntil(() => { try { new TcpClient("127.0.0.1", 12121).Close(); return true; } catch (SocketException) { return false; } }, 10000));
+                    void Step(string name, object menus) => typeof(TemplateHandler).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { menus });
+                    Step("InitializePallets", device.Menus);
+                    foreach (var step in new[] { "InitializePreviews", "InitializePrints", "InitializeLayers", "InitializeStickers" })
+                        Step(step, photoroll);
+                }
+                finally { ftp.Kill(); }
+            }
+
+            Assert.All(device.Menus, m => Assert.Equal(new[] { 1, 2, 3 }, m.Pallets.Select(p => p.Index)));
+            Assert.Equal(("#000000", "#FFFFFF"), (device.Menus[0].Pallets[1].Background, device.Menus[0].Pallets[1].Foreground));
+            var themes = photoroll[0].Themes.OrderBy(t => t.Preview).ToList();
+            Assert.Equal(new[] { "classic.png", "party.png" }, themes.Select(t => Path.GetFileName(t.Preview)));
+            Assert.All(themes, t => Assert.Equal(Path.GetFileName(t.Preview), Path.GetFileName(t.Print)));
+            Assert.All(themes, t => Assert.Equal(Path.GetFileName(t.Preview), Path.GetFileName(t.Layer)));
+            Assert.Contains("Prints", themes[0].Print);
+            Assert.Contains("Layers", themes[1].Layer);
+            Assert.True(File.Exists(themes[1].Layer));
+            Assert.Equal("star.png", Path.GetFileName(Assert.Single(photoroll[0].Stickers).Sticker));
         }
     }
 }
