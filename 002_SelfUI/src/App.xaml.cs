@@ -373,7 +373,7 @@ namespace SelfUI
             {
                 try
                 {
-                    AutoUpdater.Start("https://updates.example/kiosk/version.xml", (System.Reflection.Assembly)null);
+                    AutoUpdater.Start(System.Configuration.ConfigurationManager.AppSettings["UpdateFeedUrl"] ?? "https://updates.example/kiosk/version.xml", (System.Reflection.Assembly)null);
                 }
                 catch (Exception ex)
                 {

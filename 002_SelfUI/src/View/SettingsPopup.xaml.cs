@@ -124,7 +124,7 @@ namespace SelfUI.View
                     }
                 };
 
-                AutoUpdater.Start("https://www.kiosk-vendor.example/update/selfui/version.xml");
+                AutoUpdater.Start(System.Configuration.ConfigurationManager.AppSettings["ManualUpdateFeedUrl"] ?? "https://www.kiosk-vendor.example/update/selfui/version.xml");
             }
             catch (Exception ex)
             {

@@ -3310,7 +3310,7 @@ namespace SelfUI.ViewModel
                 imageData = null;
                 using (var httpClient = new HttpClient())
                 {
-                    string apiEndpoint = "https://photo.kiosk-backend.example/upload-image";
+                    string apiEndpoint = System.Configuration.ConfigurationManager.AppSettings["UploadImageUrl"] ?? "https://photo.kiosk-backend.example/upload-image";
                     var photoRequest = new QRRequestModel { Base64Image = base64Image, FileName = Path.GetFileNameWithoutExtension(OrginalPrintImagePath)};
                     string jsonContent = Newtonsoft.Json.JsonConvert.SerializeObject(photoRequest);
 
@@ -3358,7 +3358,7 @@ namespace SelfUI.ViewModel
             {
                 using (var httpClient = new HttpClient())
                 {
-                    string apiEndpoint = "https://api.kiosk-backend.example/cinefoto/UploadCameraPreview";
+                    string apiEndpoint = System.Configuration.ConfigurationManager.AppSettings["UploadCameraPreviewUrl"] ?? "https://api.kiosk-backend.example/cinefoto/UploadCameraPreview";
                     var photoRequest = new QRRequestModel { Base64Image = base64Image, FileName = Path.GetFileNameWithoutExtension(path) };
                     string jsonContent = Newtonsoft.Json.JsonConvert.SerializeObject(photoRequest);
 
