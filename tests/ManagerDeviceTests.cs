@@ -158,6 +158,8 @@ namespace SelfUI.Tests
             Assert.False(cover.Success);
             Assert.Equal("COVER_ERROR_F", cover.Code);
             Assert.Equal("Yazıcı (DS-RX1) Kapak açık", cover.Status);
+            CyStat.Status = 999;
+            Assert.False(DnpHandler.Check().Success);
 
             CyStat.Attached = false;
             Assert.Equal("Dnp Printer buluanamadı", DnpHandler.Check().Message);
@@ -217,6 +219,10 @@ namespace SelfUI.Tests
             EKHelper.SentJobs.Clear();
             KodakHandler.Print(TempImage(1844, 1240), 1, false);
             Assert.Equal(0, EKHelper.SentJobs.Single().MultiCut);
+
+            EKHelper.PaperRemain = 0;
+            Assert.False(KodakHandler.Print(TempImage(1844, 1240), 1, false).Success);
+            EKHelper.PaperRemain = 100;
         }
 
         [Fact]
@@ -227,7 +233,8 @@ namespace SelfUI.Tests
             double stacked = 0;
             using (var seen = new ManualResetEventSlim())
             {
-                ValidatorHandler.Validator.Stacked += (sender, value) => { stacked = value; seen.Set(); };
+                // The note is kept only if the validator is still enabled when the poll that stacks it ends.
+                ValidatorHandler.Validator.Stacked += (sender, value) => { seen.Set(); Thread.Sleep(300); stacked = ValidatorHandler.Validator.Enabled ? value : -1; };
                 var search = ValidatorHandler.Search();
                 Assert.True(search.Success);
                 Assert.Equal("COM3", search.Port);
@@ -236,8 +243,8 @@ namespace SelfUI.Tests
                 SimulatedValidator.InsertNote(50);
                 Assert.True(seen.Wait(5000));
             }
-            Assert.Equal(50, stacked);
             Assert.True(ValidatorHandler.Disconnect().Success);
+            Assert.Equal(50, stacked);
             Assert.False(ValidatorHandler.Validator.Enabled);
             Assert.True(ValidatorHandler.Reset().Success);
             Assert.Equal(1, ValidatorHandler.Validator.ResetCount);

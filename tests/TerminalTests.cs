@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Manager.HuginHandlers;
@@ -51,6 +52,7 @@ namespace SelfUI.Tests
         {
             using (var terminal = ConnectHugin())
             {
+                terminal.TerminalId = "PS0000000001";
                 var paid = Pay(terminal, 12.50);
                 Assert.Equal(new[] { "000000001250" }, terminal.Amounts);
                 Assert.Equal(0, terminal.ChecksumErrors);
@@ -58,7 +60,7 @@ namespace SelfUI.Tests
                 Assert.Equal(0, paid.PayResult);
                 Assert.Equal("A7C21F", paid.AuthorizationCode);
                 Assert.Equal("540061******1234", paid.Card);
-                Assert.Equal("PS000001", paid.TerminalId);
+                Assert.Equal("PS0000000001", paid.TerminalId);
                 Assert.Equal("000001234567890", paid.MerchantId);
                 Assert.Equal("535200000123", paid.ReferanceNo);
                 Assert.Equal(("000004", "000123", "0062"), (paid.BatchNo, paid.StanNo, paid.AcquirerId));
@@ -103,6 +105,34 @@ namespace SelfUI.Tests
                 Assert.False(Pay(terminal, 5).IsSuccess);
                 HuginHandler.Disconnect();
             }
+        }
+
+        [Fact]
+        public void Hugin_OnlyTheTerminalIsServedAndItsCloseDisconnects()
+        {
+            HuginHandler.Init();
+            var connect = HuginHandler.ConnectAsync(CancellationToken.None);
+            using (var other = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+            {
+                other.Connect("127.0.0.1", 12346);
+                other.ReceiveTimeout = 5000;
+                Assert.Equal(0, other.GetStream().Read(new byte[1], 0, 1));
+            }
+            Assert.False(HuginHandler.IsConnected);
+
+            var terminal = new HuginTerminal().Connect("127.0.0.1", 12346);
+            Assert.True(connect.Wait(5000));
+            Assert.True(SpinWait.SpinUntil(() => HuginHandler.IsConnected, 5000));
+            terminal.Dispose();
+            Assert.True(SpinWait.SpinUntil(() => !HuginHandler.IsConnected, 5000));
+            HuginHandler.Disconnect();
+        }
+
+        [Fact]
+        public void Hugin_TranslateReadsSpacedHexAndMultiByteNumbers()
+        {
+            Assert.Equal(new byte[] { 2, 0, 3 }, Translate.HexToByte(Translate.ByteToHex(new byte[] { 2, 0, 3 })));
+            Assert.Equal(256m, Translate.HexToDecimal("0100"));
         }
 
         [Fact]

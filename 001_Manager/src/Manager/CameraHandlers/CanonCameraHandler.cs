@@ -239,7 +239,8 @@ namespace Manager.CameraHandlers
         /// </summary>
         public static void RotateImageIfNeeded(string filePath)
         {
-            using (System.Drawing.Bitmap original = new System.Drawing.Bitmap(filePath))
+            // Read from a copy of the file's bytes, so the file is not locked when it is written back.
+            using (System.Drawing.Bitmap original = new System.Drawing.Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(filePath))))
             {
                 if (original.Width > original.Height)
                 {

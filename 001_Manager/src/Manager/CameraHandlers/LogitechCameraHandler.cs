@@ -87,6 +87,8 @@ namespace Manager.CameraHandlers
                 videoDevice.WaitForStop();
                 videoDevice.Source = null;
                 videoDevice.NewFrame -= VideoSource_NewFrame;
+                // The last frame goes too, so TakePhoto cannot hand it out after the disconnect.
+                lock (frameLock) { currentFrame?.Dispose(); currentFrame = null; }
             }
             catch (Exception ex)
             {

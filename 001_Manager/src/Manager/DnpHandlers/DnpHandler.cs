@@ -120,7 +120,7 @@ namespace Manager.DnpHandlers
                         default:
                             return new DnpResult
                             {
-                                Success = true,
+                                Success = false,
                                 Code = asd.ToString(),
                                 Status = "Unknown Error",
                                 Message = "An unknown error occurred. Please consult with support."

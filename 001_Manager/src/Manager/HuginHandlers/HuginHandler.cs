@@ -52,6 +52,13 @@ namespace Manager.HuginHandlers
                 using (cancellationToken.Register(() => _server.Stop()))
                 {
                     var client = await acceptTask;
+                    // Only the terminal's own address (setting HuginTerminalIp) is served; any other
+                    // peer is closed and the wait goes on.
+                    while (((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString() != System.Configuration.ConfigurationManager.AppSettings["HuginTerminalIp"])
+                    {
+                        client.Close();
+                        client = await _server.AcceptTcpClientAsync();
+                    }
                     Task.Run(() => HandleClient(client));
                 }
             }
@@ -103,12 +110,19 @@ namespace Manager.HuginHandlers
                     }
                     else
                     {
-                        Thread.Sleep(100);
+                        // The terminal closed the connection.
+                        break;
                     }
                 }
             }
             catch (Exception)
             {
+            }
+            // A closed or failed connection that is still the current one is reported as a disconnect.
+            if (_clientStream == stream && IsConnected)
+            {
+                IsConnected = false;
+                Disconnected?.Invoke(null, EventArgs.Empty);
             }
         }
 
@@ -146,7 +160,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             deger2 = Translate.HexToAscii(deger2);
                             _paymentResult.AuthorizationCode = deger2;
                         }
@@ -159,7 +173,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _responseResult = int.Parse(Translate.HexToAscii(deger2));
                         }
                     }
@@ -171,7 +185,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             switch (deger2)
                             {
                                 case "01": _paymentResult.PaymentType = "Çipli İşlem"; break;
@@ -192,7 +206,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _paymentResult.AcquirerId = deger2;
                         }
                     }
@@ -219,7 +233,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             deger2 = Translate.HexToAscii(deger2);
                             _paymentResult.TerminalId = deger2;
                         }
@@ -232,7 +246,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _paymentResult.BatchNo = deger2;
                         }
                     }
@@ -244,7 +258,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _stanNo = deger2;
                             _paymentResult.StanNo = deger2;
                         }
@@ -257,7 +271,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _paymentResult.Date = deger2;
                         }
                     }
@@ -269,7 +283,7 @@ namespace Manager.HuginHandlers
                         if (deger > 0)
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, Convert.ToInt32(uzunluk, 16) * 2);
                             _paymentResult.Time = deger2;
                         }
                     }
@@ -353,8 +367,9 @@ namespace Manager.HuginHandlers
                             _clientStream.Write(sendBytes, 0, sendBytes.Length);
                             _counter++;
                         }
-                        catch (Exception)
+                        catch (Exception ee)
                         {
+                            ExceptionHandler?.Invoke(null, new ExceptionModel() { Exception = ee.Message });
                         }
                     }
 
@@ -419,8 +434,9 @@ namespace Manager.HuginHandlers
                             _clientStream.Write(sendBytes, 0, sendBytes.Length);
                             _counter++;
                         }
-                        catch (Exception)
+                        catch (Exception ee)
                         {
+                            ExceptionHandler?.Invoke(null, new ExceptionModel() { Exception = ee.Message });
                         }
                     }
                 }

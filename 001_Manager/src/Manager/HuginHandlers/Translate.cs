@@ -15,16 +15,16 @@ namespace Manager.HuginHandlers
         {
             try
             {
-                string tmpStr = "";
+                decimal value = 0;
                 for (int a = 0; a <= HexStr.Length; a += 2)
                 {
                     if (a == HexStr.Length)
                     {
                         break;
                     }
-                    tmpStr += Microsoft.VisualBasic.Conversion.Val("&h" + HexStr.Substring(a, 2)).ToString();
+                    value = value * 256 + (decimal)Microsoft.VisualBasic.Conversion.Val("&h" + HexStr.Substring(a, 2));
                 }
-                return Convert.ToDecimal(tmpStr);
+                return value;
             }
             catch (Exception)
             {
@@ -116,9 +116,9 @@ namespace Manager.HuginHandlers
         {
             try
             {
+                msg = msg.Replace(" ", "");
                 if (msg.Length % 2 == 0)
                 {
-                    msg = msg.Replace(" ", "");
                     byte[] comBuffer = new byte[(int)(msg.Length / 2d - 1d + 1d)];
                     for (int i = 0; i <= msg.Length - 1; i += 2)
                         comBuffer[i / 2] = Convert.ToByte(Convert.ToByte(msg.Substring(i, 2), 16));

@@ -116,8 +116,7 @@ namespace Manager.KodakHandlers
 
             try
             {
-                Image orgImage = Image.FromFile(path);
-
+                using (Image orgImage = Image.FromFile(path))
                 // Create Stream to get BITMAP infomation
                 using (MemoryStream ms = new MemoryStream())
                 {
@@ -178,6 +177,11 @@ namespace Manager.KodakHandlers
                             // Starting printing
                             var res = EKHelper.EKSendImagePrint(paramInfo, bandImgrParam, imgParamInfo, false, null, NumJobId, IdInfo);
                             NumJobId++;
+                            if (res.ErrorCode != ErrorCode.Error_NoError)
+                            {
+                                EKHelper.EKPrintOutorClear(0);
+                                return new KodakResult { Success = false, Code = res.ErrorCode.ToString(), Message = $"Kodak Printer Hata: {res.ErrorCode}" };
+                            }
                         }
 
                         // End printing

@@ -24,7 +24,7 @@ namespace Manager.RaspberryHandlers
                     httpClient.Timeout = TimeSpan.FromSeconds(3);
 
                     foreach (var pin in pins)
-                        httpClient.GetAsync(new Uri(string.Format("{0}/{1}/{2}", BoardUrl, pin.Item1, pin.Item2))).GetAwaiter().GetResult();
+                        httpClient.GetAsync(new Uri(string.Format("{0}/{1}/{2}", BoardUrl, pin.Item1, pin.Item2))).GetAwaiter().GetResult().EnsureSuccessStatusCode();
                 }
 
                 return new RaspberryResult() { Success = true, Message = "" };

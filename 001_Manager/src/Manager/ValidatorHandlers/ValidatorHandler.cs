@@ -72,7 +72,8 @@ namespace Manager.ValidatorHandlers
                     if (TryStartValidator())
                     {
                         IsRunning = true;
-                        Task.Run(() => { while (IsRunning) { Validator.DoPoll(); System.Threading.Thread.Sleep(100); } });
+                        // Each poll runs under PollLock, so Disconnect never closes the port in the middle of one.
+                        Task.Run(() => { while (IsRunning) { lock (PollLock) { if (IsRunning) Validator.DoPoll(); } System.Threading.Thread.Sleep(100); } });
 
                         return new ValidatorResult() { Success = true, Message = "" };
                     }
@@ -80,6 +81,7 @@ namespace Manager.ValidatorHandlers
                     System.Threading.Thread.Sleep(1000);
                 }
 
+                Validator.SSPComms.CloseComPort();
                 return new ValidatorResult() { Success = false, Message = "Para sayma cihazına bağlanılamadı" };
             }
             catch (Exception ex)
@@ -96,9 +98,12 @@ namespace Manager.ValidatorHandlers
 
             try
             {
-                IsRunning = false;
-                Validator.DisableValidator();
-                Validator.SSPComms.CloseComPort();
+                lock (PollLock)
+                {
+                    IsRunning = false;
+                    Validator.DisableValidator();
+                    Validator.SSPComms.CloseComPort();
+                }
 
                 return new ValidatorResult() { Success = true, Message = "" };
             }
@@ -132,6 +137,7 @@ namespace Manager.ValidatorHandlers
                     Task.Delay(1000).Wait();
                 }
 
+                Validator.SSPComms.CloseComPort();
                 return new ValidatorResult() { Success = false, Message = "Para sayma cihazına reset atılamadı" };
             }
             catch (Exception ex)
@@ -226,5 +232,6 @@ namespace Manager.ValidatorHandlers
         public static string ValidatorPort { get; set; } = string.Empty;
         public static CValidator Validator { get; set; } = new CValidator();
         private static bool IsRunning { get; set; } = false;
+        private static readonly object PollLock = new object();
     }
 }
