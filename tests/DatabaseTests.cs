@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using SelfUI.Enums;
 using SelfUI.Handlers;
 using SelfUI.Models;
@@ -89,6 +91,21 @@ namespace SelfUI.Tests
             DatabaseHandler.SyncDatabase();
             Assert.Equal(1, Count("SELECT COUNT(*) FROM TB_LOG_ACCOUNTING_CASH"));
             Assert.Equal("[]", File.ReadAllText(cashFile));
+
+            // A call-centre entry waiting for the sync outlives a new booth setup.
+            DatabaseHandler.AddCallCenterLog("Booth-1", "Kağıt az");
+            SetUpBooth();
+            DatabaseHandler.SyncDatabase();
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM TB_LOG_CALLCENTER WHERE Message = 'Kağıt az'"));
+
+            // A record written while the sync uploads is sent now or kept for the next sync.
+            for (int i = 0; i < 200; i++) DatabaseHandler.AddCountryUsage(1, "DE");
+            var sync = Task.Run(() => DatabaseHandler.SyncDatabase());
+            Assert.True(SpinWait.SpinUntil(() => Count("SELECT COUNT(*) FROM TB_LOG_COUNTRY_USAGE WHERE CountryCode = 'DE'") > 0, 10000));
+            DatabaseHandler.AddCountryUsage(1, "DE");
+            Assert.True(sync.Wait(20000));
+            string kept = File.ReadAllText(Path.Combine(DatabaseHandler.dataPath, "TB_LOG_COUNTRY_USAGE.json"));
+            Assert.Equal(201, Count("SELECT COUNT(*) FROM TB_LOG_COUNTRY_USAGE WHERE CountryCode = 'DE'") + Regex.Matches(kept, "\"DE\"").Count);
         }
 
         [Fact]

@@ -34,6 +34,11 @@ namespace SelfUI
         /// the process.
         /// </summary>
         private static Mutex _mutex;
+        /// <summary>
+        /// False in a second launch, whose exit must leave the running kiosk's server, devices and
+        /// taskbar alone.
+        /// </summary>
+        private static bool _isFirstInstance;
 
         private App()
         {
@@ -70,8 +75,8 @@ namespace SelfUI
             {
                 // The named mutex is per machine session, so a second launch finds it already
                 // owned and shuts down.
-                _mutex = new Mutex(true, "SelfUI", out bool createdNew);
-                if (!createdNew)
+                _mutex = new Mutex(true, "SelfUI", out _isFirstInstance);
+                if (!_isFirstInstance)
                 {
                     System.Windows.Forms.MessageBox.Show("SelfUI is already running.", "Single Instance", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                     Current.Shutdown();
@@ -132,6 +137,11 @@ namespace SelfUI
         [LogAspect]
         protected override void OnExit(ExitEventArgs e)
         {
+            if (!_isFirstInstance)
+            {
+                base.OnExit(e);
+                return;
+            }
             // Timers stop first so no tick runs while the cache and devices are torn down.
             StopAllTimers();
             MainViewModel.Instance.ClearCache();
@@ -349,7 +359,8 @@ namespace SelfUI
             AutoUpdater.UpdateMode = Mode.ForcedDownload;
             AutoUpdater.ReportErrors = false;
             AutoUpdater.RunUpdateAsAdmin = true;
-            AutoUpdater.OpenDownloadPage = true;
+            // The update file is downloaded and started, not only shown in a browser.
+            AutoUpdater.OpenDownloadPage = false;
             AutoUpdater.CheckForUpdateEvent += args =>
             {
                 if (args.Error == null && args.IsUpdateAvailable)

@@ -28,7 +28,6 @@ namespace SelfUI.Handlers
 
         public static readonly string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SelfUI", "Settings");
 		private static readonly object _lockObject = new object();
-		private static readonly object _syncLock = new object();
 
         #region Setup
 
@@ -90,6 +89,9 @@ namespace SelfUI.Handlers
 						Directory.CreateDirectory(dataPath);
 
 					var filePath = Path.Combine(dataPath, $"{tableName}.json");
+					// A local call-centre file holds entries not yet uploaded, so it is kept.
+					if (tableName == "TB_LOG_CALLCENTER" && File.Exists(filePath))
+						continue;
 					File.WriteAllText(filePath, json);
 				}
 			}
@@ -844,7 +846,7 @@ namespace SelfUI.Handlers
 
 				DataTable deviceLanguages = DatabaseHandler.ReadTableDataFromJson("TB_DEVICE_LANGUAGE");
 
-				if (deviceLanguages.Rows.Count <= 0)
+				if (deviceLanguages == null || deviceLanguages.Rows.Count <= 0)
 				{
 					LogHandler.Log($"No languages found for the device ID: {device.Rows[0]["Id"]}", false);
 					return null;
@@ -1099,7 +1101,9 @@ namespace SelfUI.Handlers
 		[LogAspect]
 		public static void SyncDatabase()
 		{
-			lock (_syncLock)
+			// The lock that WriteToJsonFile takes, so no record is appended between reading a
+			// file and writing back what is left of it.
+			lock (_lockObject)
 			{
 				try
 				{

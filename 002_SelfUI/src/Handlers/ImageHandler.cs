@@ -1347,8 +1347,10 @@ namespace SelfUI.Handlers
                             if (response.Status)
                             {
                                 // Only the clone leaves here, so the response does not depend on
-                                // the wrapper bitmap disposed at the end of this statement.
-                                using (Bitmap passphotoImg = new Bitmap(Base64ToImage(response.Base64Captured)))
+                                // the decoded and wrapper bitmaps disposed at the end of this
+                                // statement.
+                                using (Bitmap decoded = Base64ToImage(response.Base64Captured))
+                                using (Bitmap passphotoImg = new Bitmap(decoded))
                                     return new ImageProcessResponse
                                     {
                                         Success = true,
@@ -1397,9 +1399,9 @@ namespace SelfUI.Handlers
                 // A 100 pixel radius trims only the 80 pixel quiet zone (4 modules of 20 pixels).
                 // For any x of 80 or more the arc clips only rows with y below 2, so the rounding
                 // never reaches the code itself.
-                var image = MakeCornersRounded(bitmap, 100);
-                var resized = ResizeImage(image, 200, 200);
-                return ConvertBitmapToBitmapImage(resized);
+                using (var image = MakeCornersRounded(bitmap, 100))
+                using (var resized = ResizeImage(image, 200, 200))
+                    return ConvertBitmapToBitmapImage(resized);
             }
         }
 
@@ -1532,8 +1534,8 @@ namespace SelfUI.Handlers
                 // The weights sum to 1.0, so white stays white. For example (200, 100, 50) gives
                 // 0.3*200 + 0.59*100 + 0.11*50 = 124.5, so about 124.
                 Grayscale filter = new Grayscale(0.3, 0.59, 0.11);
-                var gr = filter.Apply(tmp);
-                return (Bitmap)gr.Clone();
+                using (var gr = filter.Apply(tmp))
+                    return (Bitmap)gr.Clone();
             }
         }
 
@@ -1572,7 +1574,8 @@ namespace SelfUI.Handlers
             using (var qrCodeData = qrGenerator.CreateQrCode(photoLink, QRCodeGenerator.ECCLevel.Q))
             using (var qrCode = new QRCode(qrCodeData))
             using (var bitmap = qrCode.GetGraphic(20, Color.Black, ColorTranslator.FromHtml("#FFFFFF"), true))
-                return ResizeImage(MakeCornersRounded(bitmap, 100), width, height);
+            using (var rounded = MakeCornersRounded(bitmap, 100))
+                return ResizeImage(rounded, width, height);
         }
 
         /// <summary>

@@ -43,6 +43,8 @@ namespace SelfUI.Handlers
             p.StartInfo.UseShellExecute = true;
             p.StartInfo.Verb = "runas";
             p.Start();
+            // Only the handle is released; the server goes on running.
+            p.Dispose();
         }
 
         [LogAspect]

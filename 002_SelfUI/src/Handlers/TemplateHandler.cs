@@ -716,8 +716,9 @@ namespace SelfUI.Handlers
         }
 
         /// <summary>
-        /// Copies one server file to a local path. FileMode.Create overwrites a local file with the
-        /// same name.
+        /// Copies one server file to a local path, replacing a local file with the same name. The
+        /// copy is written under a ".part" name and takes the real name only once it is complete,
+        /// so a broken transfer leaves no cut image under the name that the sync compares.
         /// </summary>
         [LogAspect]
         private static void DownloadFile(string ftpFilePath, string localFilePath, string username, string password)
@@ -730,10 +731,12 @@ namespace SelfUI.Handlers
             // before any file is created, and it leaves no empty file behind.
             using (var response = (FtpWebResponse)request.GetResponse())
             using (var responseStream = response.GetResponseStream())
-            using (var fileStream = new FileStream(localFilePath, FileMode.Create))
+            using (var fileStream = new FileStream(localFilePath + ".part", FileMode.Create))
             {
                 responseStream.CopyTo(fileStream);
             }
+            File.Delete(localFilePath);
+            File.Move(localFilePath + ".part", localFilePath);
         }
 
         /// <summary>

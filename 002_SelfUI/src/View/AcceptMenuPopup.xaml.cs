@@ -66,7 +66,8 @@ namespace SelfUI.View
         {
             Player.Play(SOUND_TYPE.CLICK);
             // The main view stays blurred while the discount dialog is open. This popup closes
-            // only after that dialog returns.
+            // only after that dialog returns, and its timer is stopped so no tick closes it first.
+            Timer.Stop();
             MainViewModel.Instance.BlurRadius = 10;
             DiscountPopup discountPopup = new DiscountPopup();
             discountPopup.ShowDialog();

@@ -160,8 +160,21 @@ namespace SelfUI.View
                                 MainViewModel.Instance.IsRemainTimeEnable = true;
 
                                 // The page advances only on a successful print. A failed print
-                                // leaves the customer on this page with no message.
+                                // is reported like a failed check and leaves the customer here.
                                 MainViewModel.Instance.NextCameraPage();
+                            }
+                            else
+                            {
+                                MainViewModel.Instance.BlurRadius = 10;
+                                MainViewModel.Instance.IsRemainTimeEnable = false;
+
+                                LogHandler.Log("Dnp Printer Hata: " + printRes.Message, true);
+
+                                ErrorPopup errorPopup = new ErrorPopup(printRes.Message, 60);
+                                errorPopup.ShowDialog();
+
+                                MainViewModel.Instance.BlurRadius = 0;
+                                MainViewModel.Instance.IsRemainTimeEnable = true;
                             }
                         }
                         else
@@ -230,6 +243,19 @@ namespace SelfUI.View
 
                                 MainViewModel.Instance.NextCameraPage();
                             }
+                            else
+                            {
+                                MainViewModel.Instance.BlurRadius = 10;
+                                MainViewModel.Instance.IsRemainTimeEnable = false;
+
+                                LogHandler.Log("Kodak Printer Hata: " + printRes.Message, true);
+
+                                ErrorPopup errorPopup = new ErrorPopup(printRes.Message, 60);
+                                errorPopup.ShowDialog();
+
+                                MainViewModel.Instance.BlurRadius = 0;
+                                MainViewModel.Instance.IsRemainTimeEnable = true;
+                            }
                         }
                         else
                         {
@@ -250,9 +276,11 @@ namespace SelfUI.View
             }
             catch (Exception ex)
             {
-                // Any failure, including codec lookup or file saving, is only logged and the
-                // customer sees nothing.
+                // Any failure, including codec lookup or file saving, is logged, and the blur and
+                // countdown pause that a popup may have left are undone.
                 LogHandler.Log("An error occurred during the print process: " + ex.Message, false);
+                MainViewModel.Instance.BlurRadius = 0;
+                MainViewModel.Instance.IsRemainTimeEnable = true;
             }
         }
     }

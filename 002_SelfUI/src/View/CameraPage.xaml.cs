@@ -56,7 +56,7 @@ namespace SelfUI.View
 
         private void Storyboard_Completed(object sender, EventArgs e)
         {
-            MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Visible;
+            MainViewModel.Instance.PreviewAnimationVisibility = Visibility.Hidden;
         }
 
         protected override void OnManipulationBoundaryFeedback(ManipulationBoundaryFeedbackEventArgs e)

@@ -71,6 +71,8 @@ namespace SelfUI.View
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
+            // The countdown stops while printing and its popups run; the popup closes at the end.
+            Timer.Stop();
             try
             {
                 Player.Play(SOUND_TYPE.PRINT);
@@ -199,6 +201,17 @@ namespace SelfUI.View
                                     printerPopup.ShowDialog();
                                     MainViewModel.Instance.NextCameraPage();
                                 }
+                                else
+                                {
+                                    // A failed print is reported like a failed check.
+                                    MainViewModel.Instance.BlurRadius = 10;
+                                    MainViewModel.Instance.IsRemainTimeEnable = false;
+                                    LogHandler.Log("Dnp Printer Hata: " + result.Message, true);
+                                    ErrorPopup errorPopup = new ErrorPopup(result.Message, 60);
+                                    errorPopup.ShowDialog();
+                                    MainViewModel.Instance.BlurRadius = 0;
+                                    MainViewModel.Instance.IsRemainTimeEnable = true;
+                                }
                             }
                             else
                             {
@@ -255,6 +268,16 @@ namespace SelfUI.View
                                     PrinterPopup printerPopup = new PrinterPopup();
                                     printerPopup.ShowDialog();
                                     MainViewModel.Instance.NextCameraPage();
+                                }
+                                else
+                                {
+                                    MainViewModel.Instance.BlurRadius = 10;
+                                    MainViewModel.Instance.IsRemainTimeEnable = false;
+                                    LogHandler.Log("Kodak Printer Hata: " + result.Message, true);
+                                    ErrorPopup errorPopup = new ErrorPopup(result.Message, 60);
+                                    errorPopup.ShowDialog();
+                                    MainViewModel.Instance.BlurRadius = 0;
+                                    MainViewModel.Instance.IsRemainTimeEnable = true;
                                 }
                             }
                             else

@@ -44,7 +44,7 @@ namespace SelfUI.View
 
             // The rotation timer only runs with two or more menus, since a single menu has nothing
             // to rotate to.
-            if (ViewModel.MainViewModel.Instance.Device.Menus.Count > 1)
+            if (ViewModel.MainViewModel.Instance.Device.Menus?.Count > 1)
             {
                 Timer = new System.Windows.Threading.DispatcherTimer();
                 // The timer ticks every second, but Timer_Tick changes the menu only after three
@@ -116,6 +116,7 @@ namespace SelfUI.View
         }
 
         private System.Windows.Threading.DispatcherTimer Timer {  get; set; }
+        private int runningSlides;
 
         private void Timer_Tick(object sender, EventArgs e)
         {
@@ -208,6 +209,7 @@ namespace SelfUI.View
         {
             // Butonları geçici olarak kapat
             StartButton.IsEnabled = false;
+            runningSlides++;
 
             // Create presenters fresh to avoid parent conflicts
             var oldContent = MenuContentControl.Content;
@@ -288,7 +290,9 @@ namespace SelfUI.View
             oldMoveAnim.Completed += (s, e) => {
                 BackgroundContainer.Children.Remove(oldPresenter);
                 BackgroundContainer.Children.Remove(newPresenter);
-                StartButton.IsEnabled = true;
+                // Only the last running slide enables the button again.
+                if (--runningSlides == 0)
+                    StartButton.IsEnabled = true;
             };
 
             // Animasyonları başlat

@@ -66,11 +66,14 @@ namespace SelfUI.View
 
         private async Task StartPosAsync()
         {
+            // The token is made before the wait for the lock, so a stop that comes while this
+            // start still waits cancels it, and the start then ends at once.
+            _posCts = new CancellationTokenSource();
+            var token = _posCts.Token;
             await PosLock.WaitAsync();
             try
             {
-                _posCts = new CancellationTokenSource();
-                var token = _posCts.Token;
+                token.ThrowIfCancellationRequested();
                 Player.Play(SOUND_TYPE.POS);
 
                 // Pos cihazı üzerinden işlem yapmayı dene 15 sn deneyecek.

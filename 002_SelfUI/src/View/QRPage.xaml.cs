@@ -56,8 +56,9 @@ namespace SelfUI.View
                         MainViewModel.Instance.Menu.Name,
                         (int)MainViewModel.Instance.Device.Group);
 
-                    // On failure no QR image is set and nothing is polled.
-                    if (paparaPaymentResult.Success)
+                    // On failure, or once the page is left, no QR image is set and nothing is
+                    // logged or polled.
+                    if (paparaPaymentResult.Success && !cancellationToken.IsCancellationRequested)
                     {
                         DatabaseHandler.AddQRLog(
                             MainViewModel.Instance.PaparaPaymentId,

@@ -11,6 +11,10 @@ namespace SelfUI.View
     public partial class SettingsPopup : Window
     {
         private DispatcherTimer Timer { get; set; }
+        /// <summary>
+        /// The maintenance PIN, set per kiosk in App.config (AdminPin).
+        /// </summary>
+        private static readonly string AdminPin = System.Configuration.ConfigurationManager.AppSettings["AdminPin"];
 
         public SettingsPopup()
         {
@@ -42,7 +46,7 @@ namespace SelfUI.View
         {
             // A wrong PIN closes the popup with no retry. With the right PIN, the devices are
             // stopped before the menu page replaces the current one.
-            if (password.Password != "3686")
+            if (password.Password != AdminPin)
             {
                 Close();
             }
@@ -71,7 +75,7 @@ namespace SelfUI.View
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            if (password.Password != "3686")
+            if (password.Password != AdminPin)
             {
                 Close();
             }
@@ -83,7 +87,7 @@ namespace SelfUI.View
         {
             try
             {
-                if (password.Password != "3686")
+                if (password.Password != AdminPin)
                 {
                     Close();
                     return;
@@ -97,10 +101,14 @@ namespace SelfUI.View
                 AutoUpdater.UpdateMode = Mode.ForcedDownload;
                 AutoUpdater.ReportErrors = false;
                 AutoUpdater.RunUpdateAsAdmin = true;
-                AutoUpdater.OpenDownloadPage = true;
+                AutoUpdater.OpenDownloadPage = false;
 
-                AutoUpdater.CheckForUpdateEvent += args =>
+                // The handler takes itself off the static event after one check, so later presses
+                // and the update timer's checks do not run it again.
+                CheckForUpdateEventHandler onCheck = null;
+                onCheck = args =>
                 {
+                    AutoUpdater.CheckForUpdateEvent -= onCheck;
                     if (args.Error == null && args.IsUpdateAvailable)
                     {
                         LogHandler.Log($"Manual Update: New Version: {args.InstalledVersion} - Current Version: {args.CurrentVersion}");
@@ -123,6 +131,7 @@ namespace SelfUI.View
                         LogHandler.Log("No update available on manual check.");
                     }
                 };
+                AutoUpdater.CheckForUpdateEvent += onCheck;
 
                 AutoUpdater.Start(System.Configuration.ConfigurationManager.AppSettings["ManualUpdateFeedUrl"] ?? "https://www.kiosk-vendor.example/update/selfui/version.xml");
             }

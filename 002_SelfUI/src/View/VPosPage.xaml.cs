@@ -53,7 +53,7 @@ namespace SelfUI.View
                     // gives 100 - 15 = 85.
                     int price = MainViewModel.Instance.Paper.Price - (int)MainViewModel.Instance.Discount;
                     PaparaVPosResult paparaVPosResult = PaparaVPosHandler.GenerateQR(MainViewModel.Instance.PaparaVPosPaymentId);
-                    if (paparaVPosResult.Success)
+                    if (paparaVPosResult.Success && !cancellationToken.IsCancellationRequested)
                     {
                         DatabaseHandler.AddVPosLog(MainViewModel.Instance.PaparaVPosPaymentId, MainViewModel.Instance.Device.Id, MainViewModel.Instance.Menu, price);
                         

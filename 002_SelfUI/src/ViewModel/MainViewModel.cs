@@ -1995,10 +1995,9 @@ namespace SelfUI.ViewModel
                 if (Remain < 0)
                     Remain = 0;
 
-                // The check compares against the full price, ignoring Discount. Every amount that
-                // arrives while Paid is already at or above the price queues another NextCashPage
-                // call.
-                if (Paid >= Paper.Price)
+                // Paid and Discount together must cover the price, as Remain shows. Only the amount
+                // that crosses the price moves on, so a later note does not open the session again.
+                if (Paid + Discount >= Paper.Price && Paid - value + Discount < Paper.Price)
                 {
                     // Queued on the dispatcher so that page creation runs on the UI thread,
                     // whichever thread raised this event.
@@ -2603,6 +2602,8 @@ namespace SelfUI.ViewModel
                             if (!captureResult.Success)
                             {
                                 LogHandler.Log(captureResult.Message, false);
+                                // The customer can start the series again.
+                                CaptureButtonEnable = true;
                                 return;
                             }
 
@@ -2651,6 +2652,7 @@ namespace SelfUI.ViewModel
                             if (!captureResult.Success)
                             {
                                 LogHandler.Log(captureResult.Message, false);
+                                CaptureButtonEnable = true;
                                 return;
                             }
                             CaptureTimeVisiable = Visibility.Visible;
@@ -3141,7 +3143,7 @@ namespace SelfUI.ViewModel
                             else
                             {
                                 // The QR encodes OrginalImageID at 130 × 130.
-                                Bitmap qrBitmap = ImageHandler.GenerateQRCode(OrginalImageID, 130, 130);
+                                using (Bitmap qrBitmap = ImageHandler.GenerateQRCode(OrginalImageID, 130, 130))
                                 using (var qrStream = new MemoryStream())
                                 {
                                     qrBitmap.Save(qrStream, ImageFormat.Png);
@@ -3198,6 +3200,7 @@ namespace SelfUI.ViewModel
             }
             catch (Exception exc)
             {
+                LogHandler.Log("An error occurred in GeneratePreview: " + exc.Message);
             }
         }
 
@@ -3211,7 +3214,9 @@ namespace SelfUI.ViewModel
                 if (!Directory.Exists(printFolder)) Directory.CreateDirectory(printFolder);
 
                 // A new image ID and file names are created on every call. The QR and the upload
-                // refer to this ID.
+                // refer to this ID. The last print image is dropped first, so a failed run leaves
+                // none and the callers print nothing.
+                OrginalPrintImage = null;
                 OrginalImageID = Guid.NewGuid();
                 OrginalPrintImagePath = System.IO.Path.Combine(printFolder, $"{Guid.NewGuid()}.jpg");
                 ShiftedPrintImagePath = System.IO.Path.Combine(printFolder, $"{Guid.NewGuid()}.jpg");
@@ -3293,7 +3298,10 @@ namespace SelfUI.ViewModel
                     }
                 }
             }
-            catch (Exception exc) { }
+            catch (Exception exc)
+            {
+                LogHandler.Log("An error occurred in GeneratePrint: " + exc.Message);
+            }
         }
 
         [LogAspect]
