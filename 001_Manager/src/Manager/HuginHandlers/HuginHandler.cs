@@ -20,6 +20,9 @@ namespace Manager.HuginHandlers
         public static event EventHandler<HuginPaymentResult> PaymentHandler;
         public static event EventHandler<ExceptionModel> ExceptionHandler;
 
+        /// <summary>The terminal's address, the only peer the listener serves.</summary>
+        private static readonly string TerminalAddress = System.Configuration.ConfigurationManager.AppSettings["HuginTerminalIp"];
+
         static int _counter;
         static int _responseResult;
         static string _stanNo;
@@ -54,7 +57,7 @@ namespace Manager.HuginHandlers
                     var client = await acceptTask;
                     // Only the terminal's own address (setting HuginTerminalIp) is served; any other
                     // peer is closed and the wait goes on.
-                    while (((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString() != System.Configuration.ConfigurationManager.AppSettings["HuginTerminalIp"])
+                    while (((IPEndPoint)client.Client.RemoteEndPoint).Address.ToString() != TerminalAddress)
                     {
                         client.Close();
                         client = await _server.AcceptTcpClientAsync();
