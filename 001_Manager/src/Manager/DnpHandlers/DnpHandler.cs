@@ -38,9 +38,9 @@ namespace Manager.DnpHandlers
                 {
                     DnpPort = iPort;
 
-                    var asd = CyStat.GetStatus(iPort);
+                    var status = CyStat.GetStatus(iPort);
 
-                    switch (asd)
+                    switch (status)
                     {
                         case (int)DnpStatus.READY:
                             // Keeps 50 sheets in reserve. A counter of 60 gives Count 10, and a
@@ -121,7 +121,7 @@ namespace Manager.DnpHandlers
                             return new DnpResult
                             {
                                 Success = false,
-                                Code = asd.ToString(),
+                                Code = status.ToString(),
                                 Status = "Unknown Error",
                                 Message = "An unknown error occurred. Please consult with support."
                             };
