@@ -222,7 +222,7 @@ namespace Manager.HuginHandlers
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
                             int uzunluk2 = Convert.ToInt32(uzunluk, 16);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk2.ToString()) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, uzunluk2 * 2);
                             deger2 = Translate.HexToAscii(deger2);
                             _paymentResult.MerchantId = deger2;
                         }
@@ -299,7 +299,7 @@ namespace Manager.HuginHandlers
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
                             int uzunluk2 = Convert.ToInt32(uzunluk, 16);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk2.ToString()) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, uzunluk2 * 2);
                             deger2 = Translate.HexToAscii(deger2);
                             _paymentResult.Card = deger2;
                         }
@@ -313,7 +313,7 @@ namespace Manager.HuginHandlers
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
                             int uzunluk2 = Convert.ToInt32(uzunluk, 16);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk2.ToString()) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, uzunluk2 * 2);
                             deger2 = Translate.HexToAscii(deger2);
                             _paymentResult.ReferanceNo = deger2;
                         }
@@ -333,10 +333,10 @@ namespace Manager.HuginHandlers
                         string second = "544553543030303032363036FF8A7B2EDF820803#siraDFED0602D0D0DFED0703D0D0D0DFED0802D0D0DFEE0A03000004DFEE0B03#stnDFEE06020001";
                         second = second.Replace("#sira", _counter.ToString().PadLeft(6, '0'));
                         second = second.Replace("#stn", _stanNo);
-                        string qwe = Crc.Hesapla(second);
-                        decimal val = decimal.Parse(second.Length.ToString()) / 2;
+                        string crc = Crc.Hesapla(second);
+                        decimal val = second.Length / 2m;
                         string val2 = Translate.DecimalToHex(val);
-                        first += val2 + second + qwe + "03";
+                        first += val2 + second + crc + "03";
 
                         Byte[] sendBytes = Translate.HexToByte(first);
 
@@ -360,8 +360,8 @@ namespace Manager.HuginHandlers
                         string first = "020030";
                         string second = "544553543030303032363036FF8A7E20DF820803#siraDFED0602D0D0DFED0703D0D0D0DFED0802D0D0DFEE06020001";
                         second = second.Replace("#sira", _counter.ToString().PadLeft(6, '0'));
-                        string qwe = Crc.Hesapla(second);
-                        first += second + qwe + "03";
+                        string crc = Crc.Hesapla(second);
+                        first += second + crc + "03";
 
                         Byte[] sendBytes = Translate.HexToByte(first);
 
@@ -384,7 +384,7 @@ namespace Manager.HuginHandlers
                         {
                             string uzunluk = hexData.Substring(deger + 6, 2);
                             int uzunluk2 = Convert.ToInt32(uzunluk, 16);
-                            string deger2 = hexData.Substring(deger + 6 + 2, int.Parse(uzunluk2.ToString()) * 2);
+                            string deger2 = hexData.Substring(deger + 6 + 2, uzunluk2 * 2);
                             _paymentResult.PayResult = int.Parse(deger2);
 
                             string desc = "Dahili Hata Kodu:";
@@ -427,8 +427,8 @@ namespace Manager.HuginHandlers
                         string first = "020030";
                         string second = "544553543030303032363036FF8A7E20DF820803#siraDFED0602D0D0DFED0703D0D0D0DFED0802D0D0DFEE06020001";
                         second = second.Replace("#sira", _counter.ToString().PadLeft(6, '0'));
-                        string qwe = Crc.Hesapla(second);
-                        first += second + qwe + "03";
+                        string crc = Crc.Hesapla(second);
+                        first += second + crc + "03";
 
                         Byte[] sendBytes = Translate.HexToByte(first);
 
@@ -503,10 +503,10 @@ namespace Manager.HuginHandlers
                 string TutarYaz = ((long)Math.Round((decimal)price * 100)).ToString().PadLeft(12, '0');
                 second += TutarYaz + "DFEE0D0102DFED0900DFEE3609FFFFFFFFFFFFFFFFFF";
 
-                decimal val = decimal.Parse(second.Length.ToString()) / 2;
+                decimal val = second.Length / 2m;
                 string val2 = Translate.DecimalToHex(val);
-                string qwe = Crc.Hesapla(second);
-                first += val2 + second + qwe + "03";
+                string crc = Crc.Hesapla(second);
+                first += val2 + second + crc + "03";
 
                 Byte[] sendBytes = Translate.HexToByte(first);
 
@@ -568,10 +568,10 @@ namespace Manager.HuginHandlers
             string first = "0200";
             string second = "544553543030303032363036FF8A7507DF820803#sira";
             second = second.Replace("#sira", _counter.ToString().PadLeft(6, '0'));
-            decimal val = decimal.Parse(second.Length.ToString()) / 2;
+            decimal val = second.Length / 2m;
             string val2 = Translate.DecimalToHex(val);
-            string qwe = Crc.Hesapla(second);
-            first += val2 + second + qwe + "03";
+            string crc = Crc.Hesapla(second);
+            first += val2 + second + crc + "03";
 
             Byte[] sendBytes = Translate.HexToByte(first);
 
