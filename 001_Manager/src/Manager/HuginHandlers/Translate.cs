@@ -31,12 +31,12 @@ namespace Manager.HuginHandlers
                 return 0;
             }
         }
-        public static string DecimalToHex(decimal HexStr)
+        public static string DecimalToHex(decimal number)
         {
             try
             {
                 string stringValue = "";
-                stringValue = Microsoft.VisualBasic.Conversion.Hex(HexStr);
+                stringValue = Microsoft.VisualBasic.Conversion.Hex(number);
                 if (stringValue.Length % 2 == 1) stringValue = "0" + stringValue;
                 return stringValue;
             }
@@ -119,9 +119,9 @@ namespace Manager.HuginHandlers
                 msg = msg.Replace(" ", "");
                 if (msg.Length % 2 == 0)
                 {
-                    byte[] comBuffer = new byte[(int)(msg.Length / 2d - 1d + 1d)];
+                    byte[] comBuffer = new byte[msg.Length / 2];
                     for (int i = 0; i <= msg.Length - 1; i += 2)
-                        comBuffer[i / 2] = Convert.ToByte(Convert.ToByte(msg.Substring(i, 2), 16));
+                        comBuffer[i / 2] = Convert.ToByte(msg.Substring(i, 2), 16);
                     return comBuffer;
                 }
                 else
@@ -193,11 +193,9 @@ namespace Manager.HuginHandlers
 
         public static float HexToFloat(string hexStr)
         {
-            string str = hexStr;
-            uint num = UInt32.Parse(str, System.Globalization.NumberStyles.AllowHexSpecifier);
+            uint num = UInt32.Parse(hexStr, System.Globalization.NumberStyles.AllowHexSpecifier);
             byte[] floatVals = BitConverter.GetBytes(num);
-            float f = BitConverter.ToSingle(floatVals, 0);
-            return f;
+            return BitConverter.ToSingle(floatVals, 0);
         }
     }
 }
