@@ -126,12 +126,10 @@ namespace Manager.KodakHandlers
                     using (BinaryReader reader = new BinaryReader(ms))
                     {
                         // BITMAPFIEHEADER
-                        BITMAPFILEHEADER BitmapFileHeader = new BITMAPFILEHEADER();
-                        BitmapFileHeader = CHelper.ByteToType<BITMAPFILEHEADER>(reader);
+                        BITMAPFILEHEADER BitmapFileHeader = CHelper.ByteToType<BITMAPFILEHEADER>(reader);
 
                         // BITMAPINFOHEADER
-                        BITMAPINFOHEADER BitmapInfoHeader = new BITMAPINFOHEADER();
-                        BitmapInfoHeader = CHelper.ByteToType<BITMAPINFOHEADER>(reader);
+                        BITMAPINFOHEADER BitmapInfoHeader = CHelper.ByteToType<BITMAPINFOHEADER>(reader);
 
                         byte[] bitmapData = new byte[BitmapFileHeader.bfSize];
                         ms.Seek(BitmapFileHeader.bfOffBits, SeekOrigin.Begin);
@@ -156,9 +154,9 @@ namespace Manager.KodakHandlers
                         SetImageEffectParamsData(IdInfo.printerID, out imgParamInfo, contTbl, gammaTbl);
 
                         // Calculating the stride value of image data
-                        var byte_per_pixel = ((int)orgImage.PixelFormat & 0xFF00) >> 8;
-                        var y_bytes = (byte_per_pixel + 7) / 8;
-                        var stride = ((orgImage.Width * y_bytes + 3) / 4) * 4;
+                        var bitsPerPixel = ((int)orgImage.PixelFormat & 0xFF00) >> 8;
+                        var bytesPerPixel = (bitsPerPixel + 7) / 8;
+                        var stride = ((orgImage.Width * bytesPerPixel + 3) / 4) * 4;
 
                         // Data to be sent
                         var bandImgrParam = new EKBandImageParams();
@@ -377,7 +375,7 @@ namespace Manager.KodakHandlers
         [LogHandlers.LogAspect]
         private static bool IsUseGammaTable()
         {
-            if (IsGamma && (4) == Gamma)
+            if (IsGamma && 4 == Gamma)
                 return true;
             else
                 return false;
