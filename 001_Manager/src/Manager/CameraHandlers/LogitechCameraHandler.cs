@@ -60,11 +60,11 @@ namespace Manager.CameraHandlers
             videoDevice = new VideoCaptureDevice(videoDevices[0].MonikerString);
             videoCapabilities = videoDevice.VideoCapabilities;
 
-            liveResolution = videoCapabilities.FirstOrDefault(f => (f.FrameSize).Width == 640 && (f.FrameSize).Height == 360);
+            liveResolution = videoCapabilities.FirstOrDefault(f => f.FrameSize.Width == 640 && f.FrameSize.Height == 360);
 
             if (liveResolution == null)
             {
-                var allOptions = string.Join("\n", videoCapabilities.Select(f => $"{(f.FrameSize).Width}x{(f.FrameSize).Height}"));
+                var allOptions = string.Join("\n", videoCapabilities.Select(f => $"{f.FrameSize.Width}x{f.FrameSize.Height}"));
                 return new CameraHandlerResult { Success = false, Message = "İstenen çözünürlükler bulunamadı. Mevcut çözünürlükler:\n" + allOptions };
             }
 
