@@ -36,8 +36,8 @@ namespace SelfUI.Handlers
         {
             _method = method;
             _arguments = args;
-            LogEntry logException = new LogEntry(DateTime.Now, GetQualifiedMethodName(), "Init", args);
-            LogHandler.Log(logException.ToString());
+            LogEntry logInit = new LogEntry(DateTime.Now, GetQualifiedMethodName(), "Init", args);
+            LogHandler.Log(logInit.ToString());
         }
 
         private string GetQualifiedMethodName()
