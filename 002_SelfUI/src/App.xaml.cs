@@ -53,7 +53,7 @@ namespace SelfUI
             // Only Exception objects are logged. This handler logs but cannot stop the process
             // from terminating.
             if (e.ExceptionObject is Exception exception)
-                LogHandler.Log(exception.Message.ToString(), false);
+                LogHandler.Log(exception.Message, false);
         }
 
         [LogAspect]
@@ -307,7 +307,7 @@ namespace SelfUI
                     {
                         // Only when a process named SelfUI is found: a Windows restart is
                         // scheduled in 10 seconds, then that process is killed.
-                        Process process = Process.GetProcesses().ToList().FirstOrDefault(p => p.ProcessName.Equals("SelfUI"));
+                        Process process = Process.GetProcesses().FirstOrDefault(p => p.ProcessName.Equals("SelfUI"));
                         if (process != null)
                         {
                             Process.Start("shutdown", "/r /t 10");

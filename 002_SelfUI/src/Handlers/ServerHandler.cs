@@ -14,7 +14,7 @@ namespace SelfUI.Handlers
 
             // ProcessName has no ".exe" suffix and the comparison is case-sensitive. Only the
             // first match among all processes is returned.
-            return Process.GetProcesses().ToList().FirstOrDefault(p => p.ProcessName.Equals("server"));
+            return Process.GetProcesses().FirstOrDefault(p => p.ProcessName.Equals("server"));
 
         }
 
@@ -36,8 +36,8 @@ namespace SelfUI.Handlers
 
             Process p = new Process();
             p.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
-            p.StartInfo.FileName = $"server.exe";
-            p.StartInfo.Arguments = $"";
+            p.StartInfo.FileName = "server.exe";
+            p.StartInfo.Arguments = "";
             // Verb "runas" only takes effect with shell execution, which starts server.exe
             // elevated from the current directory.
             p.StartInfo.UseShellExecute = true;
