@@ -678,13 +678,13 @@ namespace SelfUI.Handlers
                     var stickers = new List<StickerModel>();
                     foreach (var local in localImages)
                     {
-                        var theme = new StickerModel
+                        var sticker = new StickerModel
                         {
                             Index = 0,
                             Sticker = Path.Combine(folderPath, local),
                             IsSelected = false
                         };
-                        stickers.Add(theme);
+                        stickers.Add(sticker);
                     }
 
                     // All indexes are 0 and OrderBy is stable, so stickers keep the directory
@@ -707,7 +707,7 @@ namespace SelfUI.Handlers
         {
             try
             {
-                for (var scl = 1; scl <= 10; scl++) deviceModel.Poses.Add($"/Resources/Images/Pose/{scl}.png");
+                for (var pose = 1; pose <= 10; pose++) deviceModel.Poses.Add($"/Resources/Images/Pose/{pose}.png");
             }
             catch (Exception ex)
             {
