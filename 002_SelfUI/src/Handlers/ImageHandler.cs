@@ -528,8 +528,8 @@ namespace SelfUI.Handlers
                 // The layer image always comes from the first theme that has a Layer value,
                 // whether or not that theme is selected. It is drawn over the selected theme's
                 // print and under the photos.
-                var theme = request.SelectedMenu.Themes.FirstOrDefault(f => !string.IsNullOrEmpty(f.Layer));
-                var theme1 = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
+                var layerTheme = request.SelectedMenu.Themes.FirstOrDefault(f => !string.IsNullOrEmpty(f.Layer));
+                var selectedTheme = request.SelectedMenu.Themes.FirstOrDefault(f => f.IsSelected);
                 using (Bitmap finalImage = new Bitmap(1200, 1800))
                 {
                     using (Graphics graphics = Graphics.FromImage(finalImage))
@@ -541,13 +541,13 @@ namespace SelfUI.Handlers
                             graphics.Clear(rgb);
                         }
 
-                        if (!string.IsNullOrEmpty(theme1?.Print))
+                        if (!string.IsNullOrEmpty(selectedTheme?.Print))
                         {
-                            using (Bitmap print = new Bitmap(theme1?.Print))
+                            using (Bitmap print = new Bitmap(selectedTheme?.Print))
                                 graphics.DrawImage(print, 0, 0, 1200, 1800);
                         }
 
-                        using (Bitmap print = new Bitmap(theme.Layer))
+                        using (Bitmap print = new Bitmap(layerTheme.Layer))
                         {
                             graphics.DrawImage(print, 0, 0, 1200, 1800);
                         }
@@ -1435,7 +1435,7 @@ namespace SelfUI.Handlers
         static Bitmap ScaleByHeight(Bitmap bmp, int height)
         {
             // Orjinal görüntünün oranına göre yeni genişliği hesapla
-            int width = (int)(bmp.Width * ((float)height / (float)bmp.Height));
+            int width = (int)(bmp.Width * ((float)height / bmp.Height));
 
             // Yeni boyutlarda bir bitmap oluştur
             using (Bitmap scaledBmp = new Bitmap(width, height))
@@ -1455,7 +1455,7 @@ namespace SelfUI.Handlers
         public static Bitmap ScaleByWidth(Bitmap bmp, int width)
         {
             // Orjinal görüntünün oranına göre yeni yüksekliği hesapla
-            int height = (int)(bmp.Height * ((float)width / (float)bmp.Width));
+            int height = (int)(bmp.Height * ((float)width / bmp.Width));
 
             // Yeni boyutlarda bir bitmap oluştur
             using (Bitmap scaledBmp = new Bitmap(width, height))
