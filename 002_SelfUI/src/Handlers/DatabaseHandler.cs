@@ -833,8 +833,6 @@ namespace SelfUI.Handlers
 		{
 			try
 			{
-				DeviceModel drm = new DeviceModel();
-
 				// TB_DEVICE tablosundan cihaz bilgisi alınıyor
 				DataTable device = DatabaseHandler.ReadTableDataFromJson("TB_DEVICE");
 
@@ -880,7 +878,7 @@ namespace SelfUI.Handlers
 					return null;
 				}
 
-				LightModel drl = new LightModel
+				LightModel light = new LightModel
 				{
 					FrontPin = Convert.ToInt32(deviceLights.Rows[0]["FrontPin"]),
 					BackPin = Convert.ToInt32(deviceLights.Rows[0]["BackPin"]),
@@ -905,7 +903,7 @@ namespace SelfUI.Handlers
 					return null;
 				}
 
-				PrinterModel dpm = new PrinterModel
+				PrinterModel printer = new PrinterModel
 				{
 					Type = (PRINTER_TYPES)Convert.ToInt32(devicePrinters.Rows[0]["PrinterType"]),
 					MarginX = Convert.ToInt32(devicePrinters.Rows[0]["MarginX"]),
@@ -1040,9 +1038,9 @@ namespace SelfUI.Handlers
 					SubGroupName = device.Rows[0]["SubGroupName"].ToString(),
 					Languages = languages,
 					Menus = menus,
-					Light = drl,
+					Light = light,
 					Camera = camera,
-					Printer = dpm,
+					Printer = printer,
 					LastUpdate = Convert.ToDateTime(device.Rows[0]["Updated"]),
 					Created = Convert.ToDateTime(device.Rows[0]["Created"]),
 					Location = device.Rows[0]["Location"].ToString(),
