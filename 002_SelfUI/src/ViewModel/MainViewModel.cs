@@ -1524,9 +1524,8 @@ namespace SelfUI.ViewModel
                 // ShowDialog blocks until the dialog is closed.
                 IsRemainTimeEnable = false;
                 BlurRadius = 10;
-                var payment_type = PAYMENT_TYPES.CASH;
 
-                var popup = new CancelPaymentPopup(payment_type);
+                var popup = new CancelPaymentPopup(PAYMENT_TYPES.CASH);
                 var popup_result = popup.ShowDialog();
                 IsRemainTimeEnable = true;
                 BlurRadius = 0;
@@ -1578,9 +1577,8 @@ namespace SelfUI.ViewModel
                 Player.Play(SOUND_TYPE.CLICK);
                 IsRemainTimeEnable = false;
                 BlurRadius = 10;
-                var payment_type = PAYMENT_TYPES.POS;
 
-                var popup = new CancelPaymentPopup(payment_type);
+                var popup = new CancelPaymentPopup(PAYMENT_TYPES.POS);
                 var popup_result = popup.ShowDialog();
                 IsRemainTimeEnable = true;
                 BlurRadius = 0;
@@ -1631,9 +1629,8 @@ namespace SelfUI.ViewModel
                 Player.Play(SOUND_TYPE.CLICK);
                 IsRemainTimeEnable = false;
                 BlurRadius = 10;
-                var payment_type = PAYMENT_TYPES.QR;
 
-                var popup = new CancelPaymentPopup(payment_type);
+                var popup = new CancelPaymentPopup(PAYMENT_TYPES.QR);
                 var popup_result = popup.ShowDialog();
                 IsRemainTimeEnable = true;
                 BlurRadius = 0;
@@ -1684,9 +1681,8 @@ namespace SelfUI.ViewModel
                 Player.Play(SOUND_TYPE.CLICK);
                 IsRemainTimeEnable = false;
                 BlurRadius = 10;
-                var payment_type = PAYMENT_TYPES.VPOS;
 
-                var popup = new CancelPaymentPopup(payment_type);
+                var popup = new CancelPaymentPopup(PAYMENT_TYPES.VPOS);
                 var popup_result = popup.ShowDialog();
                 IsRemainTimeEnable = true;
                 BlurRadius = 0;
@@ -1769,7 +1765,6 @@ namespace SelfUI.ViewModel
         }
 
         // Common methods
-        // 1
         [LogAspect]
         private void SelectPaper(PaperModel selectedPaper)
         {
@@ -1792,7 +1787,6 @@ namespace SelfUI.ViewModel
             }
         }
 
-        // 2
         [LogAspect]
         private void SelectPayment(PaymentModel selectedPayment)
         {
@@ -2272,7 +2266,7 @@ namespace SelfUI.ViewModel
                 Player.Play(SOUND_TYPE.CLICK);
 
                 // Clicking the theme that is already selected deselects it, except for LEGO,
-                // IXTENIX, CARIBOU_STYLE, ELLEZA and ELLEZA_SINGLE, where it stays selected.
+                // BURGER_KING, CARIBOU_STYLE, FILMARK and FILMARK_SINGLE, where it stays selected.
                 // For those menus a theme, once chosen, can be swapped but never cleared. Clicking
                 // any other theme clears all themes first, so at most one is ever selected. A null
                 // argument throws inside this lookup, and the catch only logs it.
@@ -2363,8 +2357,8 @@ namespace SelfUI.ViewModel
 
                 Player.Play(SOUND_TYPE.CLICK);
                 // Single selection among the filters built from the ninth photo.
-                foreach (var pallet in FilterCaptureds)
-                    pallet.IsSelected = false;
+                foreach (var filter in FilterCaptureds)
+                    filter.IsSelected = false;
 
                 selectedFilter.IsSelected = true;
 
@@ -2579,8 +2573,7 @@ namespace SelfUI.ViewModel
                         if (Menu.Type == MENU_TYPES.PASSPHOTO)
                             take_count = 1;
 
-                        int ActionSelected = 0;
-                        for (; take_count > 0; take_count--, ActionSelected++)
+                        for (; take_count > 0; take_count--)
                         {
                             // Resetting RemainTime before every shot keeps the session timeout
                             // from expiring in the middle of a series.
@@ -2632,8 +2625,7 @@ namespace SelfUI.ViewModel
                         if (Menu.Type == MENU_TYPES.PASSPHOTO)
                             take_count = 1;
 
-                        int ActionSelected = 0;
-                        for (; take_count > 0; take_count--, ActionSelected++)
+                        for (; take_count > 0; take_count--)
                         {
                             // A new pose suggestion is drawn before every Logitech shot. The Canon
                             // path does not do this.
@@ -2763,12 +2755,12 @@ namespace SelfUI.ViewModel
             try
             {
                 string localFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string pathA = Path.Combine(localFolder, "SelfUI", "Captureds");
-                if (!Directory.Exists(pathA)) Directory.CreateDirectory(pathA);
+                string capturedPath = Path.Combine(localFolder, "SelfUI", "Captureds");
+                if (!Directory.Exists(capturedPath)) Directory.CreateDirectory(capturedPath);
 
                 // The timestamp has one-second resolution, so the Guid keeps names unique when two
                 // shots land in the same second.
-                string fileName = Path.Combine(pathA, $"photo_{DateTime.Now:yyyyMMddHHmmss}_{Guid.NewGuid()}.jpg");
+                string fileName = Path.Combine(capturedPath, $"photo_{DateTime.Now:yyyyMMddHHmmss}_{Guid.NewGuid()}.jpg");
 
                 var sizes = ImageHandler.GetCapturedSizes(Menu.Type);
                 // Only the first size for the menu type is used.
@@ -2799,7 +2791,7 @@ namespace SelfUI.ViewModel
                         // awaited; it logs its own failures.
                         if (!IsCameraPreviewTaken)
                         {
-                            var cameraPath = Path.Combine(pathA, $"{Device.DeviceName}.jpg");
+                            var cameraPath = Path.Combine(capturedPath, $"{Device.DeviceName}.jpg");
                             using (var previewCopy = new Bitmap(frame))
                             {
                                 previewCopy.RotateFlip(RotateFlipType.RotateNoneFlipX);
@@ -2899,13 +2891,13 @@ namespace SelfUI.ViewModel
             try
             {
                 string localFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                string pathA = System.IO.Path.Combine(localFolder, "SelfUI", "Captureds");
-                if (!Directory.Exists(pathA)) Directory.CreateDirectory(pathA);
+                string capturedPath = System.IO.Path.Combine(localFolder, "SelfUI", "Captureds");
+                if (!Directory.Exists(capturedPath)) Directory.CreateDirectory(capturedPath);
 
                 // The file keeps the camera's own name inside the Captureds folder. It is rotated
                 // before being listed.
-                sender.DownloadFile(Info, pathA);
-                string fileName = Path.Combine(pathA, Info.FileName);
+                sender.DownloadFile(Info, capturedPath);
+                string fileName = Path.Combine(capturedPath, Info.FileName);
                 Manager.CameraHandlers.CanonCameraHandler.RotateImageIfNeeded(fileName);
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -2929,9 +2921,9 @@ namespace SelfUI.ViewModel
                             LiveViewInfoText = LanguageViewModel.Instance.Translate("MakeYourSelections");
                             BlurRadius = 10;
                             IsRemainTimeEnable = false;
-                            var _popup = new CapturedPopup();
-                            _popup.Dispatcher.Invoke(new Action(() => { _popup.ShowDialog(); }));
-                            _popup.Close();
+                            var popup = new CapturedPopup();
+                            popup.Dispatcher.Invoke(new Action(() => { popup.ShowDialog(); }));
+                            popup.Close();
                             BlurRadius = 0;
                         }
                     }
