@@ -60,10 +60,10 @@ namespace SelfUI.View
 
                 // First throws if no JPEG codec is installed. The catch below then only logs it.
                 ImageCodecInfo jpegCodec = ImageCodecInfo.GetImageDecoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-                EncoderParameters codecInfo = new EncoderParameters(1);
-                codecInfo.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+                EncoderParameters encoderParameters = new EncoderParameters(1);
+                encoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
                 // The unshifted image is saved at quality 100 before any margin is added.
-                MainViewModel.Instance.OrginalPrintImage.Save(MainViewModel.Instance.OrginalPrintImagePath, jpegCodec, codecInfo);
+                MainViewModel.Instance.OrginalPrintImage.Save(MainViewModel.Instance.OrginalPrintImagePath, jpegCodec, encoderParameters);
 
                 int marginX = MainViewModel.Instance.Device.Printer.MarginX;
                 int marginY = MainViewModel.Instance.Device.Printer.MarginY;
@@ -98,7 +98,7 @@ namespace SelfUI.View
                     if (MainViewModel.Instance.Device.Printer.Type == PRINTER_TYPES.KODAK) printImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
 
                     // This shifted file, not the original, is the one sent to the printer.
-                    printImage.Save(MainViewModel.Instance.ShiftedPrintImagePath, jpegCodec, codecInfo);
+                    printImage.Save(MainViewModel.Instance.ShiftedPrintImagePath, jpegCodec, encoderParameters);
                 }
 
                 // Retro film prints in the same roll mode as photo roll.

@@ -66,7 +66,7 @@ namespace SelfUI.View
             {
                 try
                 {
-                    dynamic selectedItem = DeviceList.SelectedItem as dynamic;
+                    dynamic selectedItem = DeviceList.SelectedItem;
                     DatabaseHandler.SaveTablesDataAsJson(selectedItem.Id);
 
                     MessageBox.Show("Cihaz bilgileri kaydedildi, uygulamayı tekrar başlatın");

@@ -128,7 +128,7 @@ namespace SelfUI.View
 
                 // This is true only for photo roll and retro film menus and is handed to the
                 // printer's Print call.
-                bool isSearch = MainViewModel.Instance.Menu.Type == MENU_TYPES.PHOTOROLL || MainViewModel.Instance.Menu.Type == MENU_TYPES.RETROFILM;
+                bool isPhotoRoll = MainViewModel.Instance.Menu.Type == MENU_TYPES.PHOTOROLL || MainViewModel.Instance.Menu.Type == MENU_TYPES.RETROFILM;
                 switch (MainViewModel.Instance.Device.Printer.Type)
                 {
                     case PRINTER_TYPES.DNP:
@@ -169,7 +169,7 @@ namespace SelfUI.View
                             var dnpResultPrint = ManagerDnp.DnpHandler.Print(
                                 MainViewModel.Instance.ShiftedPrintImagePath,
                                 printCount,
-                                isSearch);
+                                isPhotoRoll);
 
                             if (dnpResultPrint.Success)
                             {
@@ -234,12 +234,12 @@ namespace SelfUI.View
                             if (MainViewModel.Instance.IsZennozaCampainActive || MainViewModel.Instance.IsCaribouCampainActive)
                                 printCount++;
 
-                            var dnpResultPrint = ManagerKodak.KodakHandler.Print(
+                            var kodakResultPrint = ManagerKodak.KodakHandler.Print(
                                 MainViewModel.Instance.ShiftedPrintImagePath,
                                 printCount,
-                                isSearch);
+                                isPhotoRoll);
 
-                            if (dnpResultPrint.Success)
+                            if (kodakResultPrint.Success)
                             {
                                 MainViewModel.Instance.IsZennozaCampainActive = false;
                                 MainViewModel.Instance.IsCaribouCampainActive = false;

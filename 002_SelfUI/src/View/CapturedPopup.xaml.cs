@@ -89,18 +89,17 @@ namespace SelfUI.View
                 var jpegCodec = System.Drawing.Imaging.ImageCodecInfo.GetImageDecoders().FirstOrDefault(c => c.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid);
                 // Quality 100 is the highest JPEG setting, and the same parameters are used for
                 // both saved files.
-                var myEncoder = System.Drawing.Imaging.Encoder.Quality;
-                var myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-                myEncoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(myEncoder, 100L);
-                MainViewModel.Instance.OrginalPrintImage.Save(MainViewModel.Instance.OrginalPrintImagePath, jpegCodec, myEncoderParameters);
+                var encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
+                encoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+                MainViewModel.Instance.OrginalPrintImage.Save(MainViewModel.Instance.OrginalPrintImagePath, jpegCodec, encoderParameters);
                 var marginX = MainViewModel.Instance.Device.Printer.MarginX;
                 var marginY = MainViewModel.Instance.Device.Printer.MarginY;
                 // The canvas grows by the printer margins. For a 1200x1800 image with MarginX 20
                 // and MarginY 30, the canvas is 1220x1830.
-                using (var bmp2 = new System.Drawing.Bitmap(MainViewModel.Instance.OrginalPrintImage.Width + marginX, MainViewModel.Instance.OrginalPrintImage.Height + marginY))
+                using (var printImage = new System.Drawing.Bitmap(MainViewModel.Instance.OrginalPrintImage.Width + marginX, MainViewModel.Instance.OrginalPrintImage.Height + marginY))
                 {
-                    bmp2.SetResolution(300, 300);
-                    using (var g = System.Drawing.Graphics.FromImage(bmp2))
+                    printImage.SetResolution(300, 300);
+                    using (var g = System.Drawing.Graphics.FromImage(printImage))
                     {
                         // The margin strips the image does not cover come out white in the JPEG.
                         g.Clear(System.Drawing.Color.White);
@@ -125,8 +124,8 @@ namespace SelfUI.View
                     // The Kodak canvas is turned 90 degrees clockwise, so 1220x1830 becomes
                     // 1830x1220.
                     if (MainViewModel.Instance.Device.Printer.Type == PRINTER_TYPES.KODAK)
-                        bmp2.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
-                    bmp2.Save(MainViewModel.Instance.ShiftedPrintImagePath, jpegCodec, myEncoderParameters);
+                        printImage.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
+                    printImage.Save(MainViewModel.Instance.ShiftedPrintImagePath, jpegCodec, encoderParameters);
                 }
 
                 // Only PHOTOROLL and RETROFILM print as single. Any menu not listed stays false.
@@ -164,9 +163,9 @@ namespace SelfUI.View
                                 while (current == 0 && retry < 3)
                                 {
                                     retry++;
-                                    var check2 = DnpHandler.Check();
-                                    if (check2.Success)
-                                        current = check2.Count;
+                                    var recheck = DnpHandler.Check();
+                                    if (recheck.Success)
+                                        current = recheck.Count;
                                     else
                                         break;
                                 }
@@ -239,9 +238,9 @@ namespace SelfUI.View
                                 while (current == 0 && retry < 3)
                                 {
                                     retry++;
-                                    var check2 = KodakHandler.Check();
-                                    if (check2.Success)
-                                        current = check2.Count;
+                                    var recheck = KodakHandler.Check();
+                                    if (recheck.Success)
+                                        current = recheck.Count;
                                     else
                                         break;
                                 }
@@ -288,7 +287,7 @@ namespace SelfUI.View
                                 ErrorPopup errorPopup = new ErrorPopup(check.Message, 60);
                                 errorPopup.ShowDialog();
                                 MainViewModel.Instance.BlurRadius = 0;
-                                MainViewModel.Instance.IsRemainTimeEnable = true; ;
+                                MainViewModel.Instance.IsRemainTimeEnable = true;
                             }
                         }
                         break;
